@@ -144,13 +144,13 @@ namespace XAMLRegions
                         newLevel = currentCount + 1;
 
                     // A start at the same level as the open region closes it on this line and
-                    // opens a sibling under the same parent. The closed piece gets the new name,
-                    // with no end offset or length.
+                    // opens a sibling under the same parent. The closed piece keeps its name, with
+                    // no end offset or length.
                     if (currentCount == newLevel && bottom != null)
                     {
                         Region newPiece = new Region
                         {
-                            Name = regionName,
+                            Name = bottom.Name,
                             Level = bottom.Level,
                             StartLine = bottom.StartLine,
                             StartOffset = bottom.StartOffset,
@@ -186,8 +186,7 @@ namespace XAMLRegions
                     length = matchEnd.Length;
                     int currentCount = (bottom != null) ? bottom.Level : 1;
                     int newLevel;
-                    // startIndex is still -1 here, so the level is parsed from the line text
-                    // starting at index 0.
+                    // startIndex is still -1 here, so the level is read from the whole line.
                     if (!TryGetLevel(lineText, startIndex, out newLevel))
                         newLevel = currentCount;
 
@@ -246,12 +245,11 @@ namespace XAMLRegions
             }
 
             // The range covers every new region, not just the edited ones. Regions are added when
-            // they close, so the first and last entries need not hold the smallest start or
-            // largest end.
-            if (newSpans.Count > 0)
+            // they close, so the sorted collection gives the smallest start and largest end.
+            if (newSpanCollection.Count > 0)
             {
-                this.ChangeStart = Math.Min(this.ChangeStart, newSpans[0].Start);
-                this.ChangeEnd = Math.Max(this.ChangeEnd, newSpans[newSpans.Count - 1].End);
+                this.ChangeStart = Math.Min(this.ChangeStart, newSpanCollection[0].Start);
+                this.ChangeEnd = Math.Max(this.ChangeEnd, newSpanCollection[newSpanCollection.Count - 1].End);
             }
 
             this.regions = newRegions;
@@ -277,10 +275,9 @@ namespace XAMLRegions
         {
             level = -1;
 
-            // int.TryParse needs the whole substring to be a number, so text such as "#2: Name"
-            // fails and the caller uses its default level. Example: with startIndex 0, the text
-            // "x12" gives level 12.
-            if (text.Length > (startIndex + 3) && int.TryParse(text.Substring(startIndex + 1), out level))
+            // The digits right after the first '#' that has any, so "#Region" gives no level.
+            Match match = Regex.Match(text.Substring(startIndex + 1), @"#(\d+)");
+            if (match.Success && int.TryParse(match.Groups[1].Value, out level))
             {
                 return true;
             }
