@@ -68,7 +68,7 @@ namespace XAMLRegions
 
             // Get regions
             ReadOnlyCollection<Region> regions = this.regionSearch.GetRegions();
-            ITextSnapshot currentSnapshot = this.regionSearch.GetCurrentSnapshop();
+            ITextSnapshot currentSnapshot = this.regionSearch.GetCurrentSnapshot();
 
             SnapshotPoint start = spans[0].Start;
             SnapshotPoint end = spans[spans.Count - 1].End;

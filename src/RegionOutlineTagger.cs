@@ -70,7 +70,7 @@ namespace XAMLRegions
             ReadOnlyCollection<Region> regions = this.regionSearch.GetRegions();
             // Regions are stored as line numbers in this snapshot, so the requested span is
             // translated into it before lines are compared.
-            ITextSnapshot currentSnapshot = this.regionSearch.GetCurrentSnapshop();
+            ITextSnapshot currentSnapshot = this.regionSearch.GetCurrentSnapshot();
             
             // Grab start and end...
             SnapshotPoint start = spans[0].Start;

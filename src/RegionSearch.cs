@@ -81,7 +81,7 @@ namespace XAMLRegions
         /// Returns the current buffer snapshot
         /// </summary>
         /// <returns></returns>
-        internal ITextSnapshot GetCurrentSnapshop()
+        internal ITextSnapshot GetCurrentSnapshot()
         {
             return this.currentSnapshot;
         }
