@@ -138,15 +138,15 @@ namespace XAMLRegions
 
                     // Outside any region the current level counts as 1, so a start with no
                     // explicit level opens at level 2.
-                    int currentCount = (bottom != null) ? bottom.Level : 1;
+                    int currentLevel = (bottom != null) ? bottom.Level : 1;
                     int newLevel;
                     if (!TryGetLevel(lineText, startIndex, out newLevel))
-                        newLevel = currentCount + 1;
+                        newLevel = currentLevel + 1;
 
                     // A start at the same level as the open region closes it on this line and
                     // opens a sibling under the same parent. The closed piece keeps its name, with
                     // no end offset or length.
-                    if (currentCount == newLevel && bottom != null)
+                    if (currentLevel == newLevel && bottom != null)
                     {
                         Region newPiece = new Region
                         {
@@ -184,21 +184,21 @@ namespace XAMLRegions
                 else if (matchEnd.Success)
                 {
                     length = matchEnd.Length;
-                    int currentCount = (bottom != null) ? bottom.Level : 1;
+                    int currentLevel = (bottom != null) ? bottom.Level : 1;
                     int newLevel;
                     // startIndex is still -1 here, so the level is read from the whole line.
                     if (!TryGetLevel(lineText, startIndex, out newLevel))
-                        newLevel = currentCount;
+                        newLevel = currentLevel;
 
                     // An end whose level differs from the open region, or an end with nothing
                     // open, is ignored. A region left open at the end of the buffer is never
                     // added.
-                    if (bottom != null && currentCount == newLevel)
+                    if (bottom != null && currentLevel == newLevel)
                     {
                         Region newPiece = new Region
                         {
                             Name = bottom.Name,
-                            Level = currentCount,
+                            Level = currentLevel,
                             StartLine = bottom.StartLine,
                             StartOffset = bottom.StartOffset,
                             StartLength = bottom.StartLength,
